@@ -121,14 +121,13 @@ namespace Valdano.DradaRio.ValdanoTechnologyInfra.ProcessDataModel
     public sealed class TcMachineCell : TcPDMObject
     {
         /// <summary>
-        /// A cell with its bend machine, none for an empty cell. The stand-in does not keep the root
-        /// part it is loaded into, its library index, description or version.
+        /// A cell with its bend machine, none for an empty cell. The stand-in keeps only what is read
+        /// back: not the root part it is loaded into, its full name, library index, description or version.
         /// </summary>
         public TcMachineCell(string name, TcBendMachine bendMachine, TcModelerPart rootPart, string fullName,
             long libraryIndex, string description, string version)
         {
             Name = name;
-            FullName = fullName;
             if (bendMachine != null)
             {
                 Children.Add(bendMachine);
@@ -136,8 +135,6 @@ namespace Valdano.DradaRio.ValdanoTechnologyInfra.ProcessDataModel
         }
 
         public string Name { get; }
-
-        public string FullName { get; }
     }
 
     public sealed class TcBendMachine : TcPDMObject

@@ -96,29 +96,20 @@ namespace Valdano.DradaRio.TaskFramework
         public TcProblem(TcTaskTypeIdentification identification, TcBendTaskParam taskParam)
         {
             Identification = identification;
-            TaskParam = taskParam;
         }
 
         public TcTaskTypeIdentification Identification { get; }
-
-        public TcBendTaskParam TaskParam { get; }
     }
 }
 
 namespace Valdano.DradaRio.ReactorTaskData
 {
-    /// <summary>The nodes a problem concerns and the index of the bend it stands at.</summary>
+    /// <summary>The nodes a problem concerns and the index of its bend; the reactor reads neither back.</summary>
     public sealed class TcBendTaskParam
     {
         public TcBendTaskParam(List<TcPDMObject> nodes, int bendIndex)
         {
-            Nodes = nodes;
-            BendIndex = bendIndex;
         }
-
-        public List<TcPDMObject> Nodes { get; }
-
-        public int BendIndex { get; }
     }
 }
 
