@@ -308,6 +308,7 @@ namespace Valdano.DradaRio.CellConfigurationReactor
                     if (!IsMachineFulfillingAcbSupportRequirements(machine))
                     {
                         CommitProblem(new TcProblem(mSelectedMachineDoesNotSupportAcb, taskParam));
+                        problemFound = true;
                     }
                 }
 
@@ -343,7 +344,7 @@ namespace Valdano.DradaRio.CellConfigurationReactor
                 TcMessageUtility.ReportStatus(MachineNameIncorrectMessageId, TeMessageType.eError, name);
             }
 
-            // Any failed check except ACB support discards the machine, so no cell gets loaded.
+            // Any failed check discards the machine, so no cell gets loaded.
             // The problems already committed on the empty placeholder cell remain as the reactor's
             // output.
             if(problemFound)
