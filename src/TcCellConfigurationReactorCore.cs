@@ -519,20 +519,20 @@ namespace Valdano.DradaRio.CellConfigurationReactor
         /// <param name="machine"> Selected machine cell</param>
         private bool IsMachineFulfillingPressBeamLengthRequirements(TiBendCellInfo machine)
         {
-            var requiredPressForce = GetRequiredPressBeamLength();
+            var requiredPressBeamLength = GetRequiredPressBeamLength();
             // The value from GetRequiredPressBeamLength is a length in millimetres, compared with
             // the machine's maximum bending length. For example, a longest bend of 1250 mm on a
             // 1000 mm machine fails.
-            var result = requiredPressForce <= machine.MaxBendingLength.ToMilliMeter();
+            var result = requiredPressBeamLength <= machine.MaxBendingLength.ToMilliMeter();
 
             if(!result)
             {
                 // Both lengths are rounded to 2 decimals before they are formatted into the
                 // message.
                 TcMessageUtility.LogMessageInEnglish(PressBeamLengthNotSufficientMessageId, TeLoggingLevel.eError,
-                    Math.Round(machine.MaxBendingLength.ToMilliMeter(), 2).ToString(), machine.Name, Math.Round(requiredPressForce, 2).ToString());
+                    Math.Round(machine.MaxBendingLength.ToMilliMeter(), 2).ToString(), machine.Name, Math.Round(requiredPressBeamLength, 2).ToString());
                 TcMessageUtility.ReportStatus(PressBeamLengthNotSufficientMessageId, TeMessageType.eError,
-                    Math.Round(machine.MaxBendingLength.ToMilliMeter(), 2).ToString(), machine.Name, Math.Round(requiredPressForce, 2).ToString());
+                    Math.Round(machine.MaxBendingLength.ToMilliMeter(), 2).ToString(), machine.Name, Math.Round(requiredPressBeamLength, 2).ToString());
             }
 
             return result;
