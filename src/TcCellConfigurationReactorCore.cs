@@ -670,8 +670,7 @@ namespace Valdano.DradaRio.CellConfigurationReactor
         private TcMachineCell LoadMachineCellFromDatabase(TiCellInfo machineCellInfo)
         {
             // Only the cell from the returned tuple is used.
-            var tuple = TcRIPServiceLocator.GetRIPService<TiCellConfigurationProvider>().LoadCell(machineCellInfo, GetRootPart());
-            return tuple.Item1;
+            return TcRIPServiceLocator.GetRIPService<TiCellConfigurationProvider>().LoadCell(machineCellInfo, GetRootPart()).Item1;
         }
 
         /// <summary>
