@@ -62,7 +62,7 @@ namespace Valdano.DradaRio.CoreComponents.TaskFramework
 
 namespace Valdano.DradaRio.CoreComponents.Interface.PDMManager
 {
-    public sealed class TiPDMManagerEventData
+    public interface TiPDMManagerEventData
     {
     }
 }
