@@ -157,21 +157,21 @@ namespace Valdano.DradaRio.CellConfigurationReactor.Tests
         }
 
         [Theory]
-        [InlineData(TeFlatteningSide.eLeft, "eRight", true, false)]
-        [InlineData(TeFlatteningSide.eLeft, "eLeft", true, true)]
-        [InlineData(TeFlatteningSide.eRight, "eLeft", true, false)]
-        [InlineData(TeFlatteningSide.eRight, "eRight", true, true)]
-        [InlineData(TeFlatteningSide.eLeftRightIAxis, "eLeft", true, false)]
+        [InlineData(TeFlatteningSide.eLeft, TeBendFlattening.eRight, true, false)]
+        [InlineData(TeFlatteningSide.eLeft, TeBendFlattening.eLeft, true, true)]
+        [InlineData(TeFlatteningSide.eRight, TeBendFlattening.eLeft, true, false)]
+        [InlineData(TeFlatteningSide.eRight, TeBendFlattening.eRight, true, true)]
+        [InlineData(TeFlatteningSide.eLeftRightIAxis, TeBendFlattening.eLeft, true, false)]
         [InlineData(TeFlatteningSide.eLeftRightIAxis, null, true, true)]
-        [InlineData(TeFlatteningSide.eLeftRight, "eRight", true, true)]
-        [InlineData(TeFlatteningSide.eLeft, "eRight", false, true)]
-        public void FlatteningBarsAndUpperToolsMustSuitTheMachine(TeFlatteningSide machineSide, string barSide,
+        [InlineData(TeFlatteningSide.eLeftRight, TeBendFlattening.eRight, true, true)]
+        [InlineData(TeFlatteningSide.eLeft, TeBendFlattening.eRight, false, true)]
+        public void FlatteningBarsAndUpperToolsMustSuitTheMachine(TeFlatteningSide machineSide, TeBendFlattening? barSide,
             bool upperFlatteningFlag, bool fails)
         {
             var tools = new List<TcScenarioTool> { new("upper", FlatteningFlag: upperFlatteningFlag), new("lower") };
             if (barSide != null)
             {
-                tools.Add(new TcScenarioTool("bar", Side: System.Enum.Parse<TeBendFlattening>(barSide)));
+                tools.Add(new TcScenarioTool("bar", Side: barSide.Value));
             }
 
             var host = Run(Scenario(Machine(machineSide), TeBendingMethod.eV, tools.ToArray()));
